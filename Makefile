@@ -1,0 +1,14 @@
+# いまどこナビのビルド: make でプログラムと一式を bin/ に、make test でテスト、make run で起動します。
+NUGET_PACKAGES ?= $(HOME)/.nuget/packages
+XUNIT = $(NUGET_PACKAGES)/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
+
+all:
+	dotnet build tests/ImadokoNavi.Tests.csproj
+
+test: all
+	cd tests/bin && xvfb-run -a mono $(XUNIT) ImadokoNavi.Tests.dll -noshadow -parallel none
+
+run: all
+	cd bin && mono ImadokoNavi.exe
+
+.PHONY: all test run
