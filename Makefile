@@ -2,8 +2,14 @@
 NUGET_PACKAGES ?= $(HOME)/.nuget/packages
 XUNIT = $(NUGET_PACKAGES)/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 
-all:
+NATIVE = bin/libESCamera.so bin/libcoredll.so bin/libcellcore.so
+
+all: $(NATIVE)
 	dotnet build tests/ImadokoNavi.Tests.csproj
+
+bin/lib%.so: stubs/%.c
+	mkdir -p bin
+	gcc -shared -fPIC -O2 -Wall -o $@ $<
 
 test: all
 	cd tests/bin && xvfb-run -a mono $(XUNIT) ImadokoNavi.Tests.dll -noshadow -parallel none
