@@ -84,8 +84,7 @@ namespace CyriNo.Imadoko
 			m_com.StopBits = StopBits.One;
 			m_com.ReadBufferSize = 1024;
 			m_com.WriteBufferSize = 512;
-			m_com.ParityReplace = 63;
-			m_com.DiscardNull = false;
+			// ParityReplace (63) と DiscardNull (false) は既定値のまま (Mono では設定すると NotImplementedException)
 			m_com.RtsEnable = true;
 			m_com.DtrEnable = true;
 			m_com.NewLine = "\r\n";
