@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -31,6 +33,43 @@ namespace CyriNo.Imadoko.Tests
 		public static Process StartWSim()
 		{
 			return StartCom1( "bash", string.Join( " ", "wsim.sh", "COM1", PostalCode, Latitude, Longitude ) );
+		}
+
+		/// <summary>
+		/// 空いているポートでサーバーのスタンドインを起動し、接続できるまで待ちます。
+		/// </summary>
+		public static Process StartUploadServer( string folder, out string url )
+		{
+			int port = FreePort();
+			url = "http://127.0.0.1:" + port + "/upload";
+			Process process = Process.Start( new ProcessStartInfo( "mono", "UploadServer.exe 127.0.0.1 " + port + " " + folder ) { UseShellExecute = false } );
+			WaitFor( () => Accepts( port ) );
+			return process;
+		}
+
+		/// <summary>
+		/// いま空いているポートを返します。
+		/// </summary>
+		public static int FreePort()
+		{
+			TcpListener listener = new TcpListener( IPAddress.Loopback, 0 );
+			listener.Start();
+			int port = ( (IPEndPoint)listener.LocalEndpoint ).Port;
+			listener.Stop();
+			return port;
+		}
+
+		private static bool Accepts( int port )
+		{
+			try
+			{
+				new TcpClient( "127.0.0.1", port ).Close();
+				return true;
+			}
+			catch( SocketException )
+			{
+				return false;
+			}
 		}
 
 		/// <summary>
