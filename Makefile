@@ -14,7 +14,17 @@ bin/lib%.so: stubs/%.c
 test: all
 	cd tests/bin && xvfb-run -a env LD_PRELOAD=$(CURDIR)/bin/libmodemlines.so mono $(XUNIT) ImadokoNavi.Tests.dll -noshadow -parallel none
 
+# 起動時に与える位置 (W-SIM スタンドイン)、カメラの絵、送信先サーバーのスタンドインのポート
+POSTAL_CODE ?= 100-0001
+LATITUDE ?= N35:41:23
+LONGITUDE ?= E139:45:12
+PICTURE ?= $(CURDIR)/stubs/camera.jpg
+SERVER_PORT ?= 8080
+
 run: all
-	cd bin && mono ImadokoNavi.exe
+	cd bin && { mono UploadServer.exe 127.0.0.1 $(SERVER_PORT) uploads & server=$$!; \
+		bash ../stubs/wsim.sh COM1 $(POSTAL_CODE) $(LATITUDE) $(LONGITUDE) & wsim=$$!; \
+		IMADOKO_CAMERA_PICTURE=$(PICTURE) LD_PRELOAD=$(CURDIR)/bin/libmodemlines.so mono ImadokoNavi.exe; \
+		kill $$server $$wsim; }
 
 .PHONY: all test run

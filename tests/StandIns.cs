@@ -28,11 +28,11 @@ namespace CyriNo.Imadoko.Tests
 		}
 
 		/// <summary>
-		/// W-SIM スタンドインを起動します。
+		/// W-SIM スタンドインを、与えた緯度で起動します。
 		/// </summary>
-		public static Process StartWSim()
+		public static Process StartWSim( string latitude )
 		{
-			return StartCom1( "bash", string.Join( " ", "wsim.sh", "COM1", PostalCode, Latitude, Longitude ) );
+			return StartCom1( "bash", string.Join( " ", "wsim.sh", "COM1", PostalCode, latitude, Longitude ) );
 		}
 
 		/// <summary>

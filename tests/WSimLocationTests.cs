@@ -11,7 +11,7 @@ namespace CyriNo.Imadoko.Tests
 		[Fact]
 		public void LocationIsReceivedFromTheModuleAndThePortIsClosed()
 		{
-			Process wsim = StandIns.StartWSim();
+			Process wsim = StandIns.StartWSim( StandIns.Latitude );
 			try
 			{
 				using( Form form = new Form() )

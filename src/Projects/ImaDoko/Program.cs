@@ -21,10 +21,8 @@ namespace CyriNo.Imadoko
 			Trace.Listeners.Add( new ImadokoTraceListener() );
 			Trace.AutoFlush = true;
 
-			PluginManager manager = new PluginManager();
-			Application.Run( new SettingInputForm( manager ) );
-			manager.CommitSettings();
-			Setting.Instance.Save();
+			Application.Run( new MainForm( new PluginManager() ) );
+			ConnectionManager.ReleaseAll();
 		}
 	}
 }
