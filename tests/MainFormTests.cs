@@ -90,6 +90,13 @@ namespace CyriNo.Imadoko.Tests
 				Assert.Equal( (byte)'E', image.GetPropertyItem( 3 ).Value[0] );
 				Assert.Equal( new double[] { 139, 45, 12 }, ReadRationals( image.GetPropertyItem( 4 ) ) );
 			}
+			// IFD0 と、その 6 番目 (GPS IFD) と 7 番目 (Exif IFD) のエントリーが指す IFD は、エントリーの後に次の IFD の位置 0 を持つ
+			byte[] bytes = File.ReadAllBytes( photo );
+			const int tiff = 12;
+			foreach( int ifd in new int[] { 8, BitConverter.ToInt32( bytes, tiff + 8 + 2 + 5 * 12 + 8 ), BitConverter.ToInt32( bytes, tiff + 8 + 2 + 6 * 12 + 8 ) } )
+			{
+				Assert.Equal( 0, BitConverter.ToInt32( bytes, tiff + ifd + 2 + BitConverter.ToUInt16( bytes, tiff + ifd ) * 12 ) );
+			}
 		}
 
 		[Fact]

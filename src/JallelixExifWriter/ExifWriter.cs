@@ -287,6 +287,12 @@ namespace CyriNo.Imadoko
 					al.Add((byte)0x00);
 				}
 				
+				//次のIFDの位置 (次のIFDはない)
+				al.Add((byte)0x00);
+				al.Add((byte)0x00);
+				al.Add((byte)0x00);
+				al.Add((byte)0x00);
+
 				//Image Descriptionの相対位置
 				byte[] bSizes = BitConverter.GetBytes(al.Count - 8);
 				foreach(byte bs in bSizes)
@@ -458,6 +464,12 @@ namespace CyriNo.Imadoko
 				al.Add((byte)0x00);
 				//相対位置
 				int datumPos = al.Count;
+				al.Add((byte)0x00);
+				al.Add((byte)0x00);
+				al.Add((byte)0x00);
+				al.Add((byte)0x00);
+
+				//次のIFDの位置 (次のIFDはない)
 				al.Add((byte)0x00);
 				al.Add((byte)0x00);
 				al.Add((byte)0x00);
@@ -647,6 +659,12 @@ namespace CyriNo.Imadoko
 					al.Add((byte)0x00);
 					al.Add((byte)0x00);
 				}
+
+				//次のIFDの位置 (次のIFDはない)
+				al.Add((byte)0x00);
+				al.Add((byte)0x00);
+				al.Add((byte)0x00);
+				al.Add((byte)0x00);
 
 				//DateTimeOriginalの相対位置
 				bSizes = BitConverter.GetBytes(al.Count - 8);
