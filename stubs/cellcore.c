@@ -1,13 +1,16 @@
 /*
  * Windows CE の cellcore.dll (接続マネージャ ConnMgr) の代わり (スタンドイン) です。
  * ここではネットワークはすでにつながっているので、接続の要求にはすぐに応じます。
+ * 環境変数 IMADOKO_NO_NETWORK があるときは圏外として、接続の要求に「宛先への経路がない」状態を返します。
  * ConnMgrApiReadyEvent は、Mono の埋め込み API で作ったシグナル状態の ManualResetEvent のハンドルを返します。
  * (Mono では WaitHandle.Handle に Mono のハンドル以外を入れて待つとランタイムが落ちるためです。)
  */
+#include <stdlib.h>
 #include <string.h>
 
 #define S_OK 0
 #define CONNMGR_STATUS_CONNECTED 16
+#define CONNMGR_STATUS_NOPATHTODESTINATION 0x21
 
 extern void *mono_get_corlib( void );
 extern void *mono_domain_get( void );
@@ -35,7 +38,7 @@ int ConnMgrMapURL( const char *url, void *guid, void *index )
 int ConnMgrEstablishConnectionSync( void *connectionInfo, void **connection, unsigned int timeout, unsigned int *status )
 {
 	*connection = (void *)++m_lastConnection;
-	*status = CONNMGR_STATUS_CONNECTED;
+	*status = getenv( "IMADOKO_NO_NETWORK" ) ? CONNMGR_STATUS_NOPATHTODESTINATION : CONNMGR_STATUS_CONNECTED;
 	return S_OK;
 }
 

@@ -44,6 +44,21 @@ namespace CyriNo.Imadoko.Tests
 			ConnectionManager.Disconnect( uri );
 			Assert.True( ConnectionManager.Connection( uri ) );
 			ConnectionManager.ReleaseAll();
+
+			// 圏外でつながらなかった接続は残さず、次の呼び出しでもう一度つなぐ
+			Uri other = new Uri( "http://127.0.0.1:8080/other" );
+			Environment.SetEnvironmentVariable( "IMADOKO_NO_NETWORK", "1" );
+			try
+			{
+				Assert.False( ConnectionManager.Connection( other ) );
+				Assert.False( ConnectionManager.Connection( other ) );
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable( "IMADOKO_NO_NETWORK", null );
+			}
+			Assert.True( ConnectionManager.Connection( other ) );
+			ConnectionManager.ReleaseAll();
 		}
 	}
 }

@@ -229,7 +229,11 @@ namespace CyriNo.Imadoko
 				if(status == CONNMGR_STATUS_CONNECTED)
                     return true;
 				else
+				{
+					// つながっていない接続は残さず、次の呼び出しでもう一度つなぐ
+					Release(urlStr, true);
                     return false;
+				}
 			}
 			return false;
 		}
