@@ -112,13 +112,13 @@ namespace CyriNo.Imadoko
 				byte[] modelBytes;
 				byte[] softwareBytes;
 				byte[] dateBytes;
-				int imageDesc;
-				int app;
-				int sp;
-				int tc;
-				int dt;
-				int gps;
-				int ep;
+				int descPos;
+				int makerPos;
+				int modelPos;
+				int softwarePos;
+				int datePos;
+				int gpsPos;
+				int exifPos;
 				
 				//アイテム
 				{
@@ -140,7 +140,7 @@ namespace CyriNo.Imadoko
 					}
 
 					//相対位置
-					imageDesc = al.Count;
+					descPos = al.Count;
 					al.Add((byte)0x00);
 					al.Add((byte)0x00);
 					al.Add((byte)0x00);
@@ -165,7 +165,7 @@ namespace CyriNo.Imadoko
 						}
 
 						//相対位置
-						app = al.Count;
+						makerPos = al.Count;
 						al.Add((byte)0x00);
 						al.Add((byte)0x00);
 						al.Add((byte)0x00);
@@ -191,7 +191,7 @@ namespace CyriNo.Imadoko
 					}
 
 					//相対位置
-					sp = al.Count;
+					modelPos = al.Count;
 					al.Add((byte)0x00);
 					al.Add((byte)0x00);
 					al.Add((byte)0x00);
@@ -216,7 +216,7 @@ namespace CyriNo.Imadoko
 					}
 
 					//相対位置
-					tc = al.Count;
+					softwarePos = al.Count;
 					al.Add((byte)0x00);
 					al.Add((byte)0x00);
 					al.Add((byte)0x00);
@@ -243,7 +243,7 @@ namespace CyriNo.Imadoko
 					}
 
 					//相対位置
-					dt = al.Count;
+					datePos = al.Count;
 					al.Add((byte)0x00);
 					al.Add((byte)0x00);
 					al.Add((byte)0x00);
@@ -251,7 +251,6 @@ namespace CyriNo.Imadoko
 				}
 				{
 					//GPS IFD Pointer
-					gps = 0;
 					al.Add((byte)0x25);
 					al.Add((byte)0x88);
 					//LONG
@@ -262,7 +261,7 @@ namespace CyriNo.Imadoko
 					al.Add((byte)0x00);
 					al.Add((byte)0x00);
 					//相対位置
-					gps = al.Count;
+					gpsPos = al.Count;
 					al.Add((byte)0x00);
 					al.Add((byte)0x00);
 					al.Add((byte)0x00);
@@ -280,7 +279,7 @@ namespace CyriNo.Imadoko
 					al.Add((byte)0x00);
 					al.Add((byte)0x00);
 					//相対位置
-					ep = al.Count;
+					exifPos = al.Count;
 					al.Add((byte)0x00);
 					al.Add((byte)0x00);
 					al.Add((byte)0x00);
@@ -294,11 +293,11 @@ namespace CyriNo.Imadoko
 				al.Add((byte)0x00);
 
 				//Image Descriptionの相対位置
-				byte[] bSizes = BitConverter.GetBytes(al.Count - 8);
-				foreach(byte bs in bSizes)
+				byte[] offsetBytes = BitConverter.GetBytes(al.Count - 8);
+				foreach(byte bs in offsetBytes)
 				{	
-					al[imageDesc] = bs;
-					imageDesc++;
+					al[descPos] = bs;
+					descPos++;
 				}
 
 				//Image Description
@@ -309,11 +308,11 @@ namespace CyriNo.Imadoko
 				al.Add((byte)0x00);
 
 				//Makerの相対位置
-				byte[] bSize = BitConverter.GetBytes(al.Count - 8);
-				foreach(byte bss in bSize)
+				offsetBytes = BitConverter.GetBytes(al.Count - 8);
+				foreach(byte bs in offsetBytes)
 				{
-					al[app] = bss;
-					app++;
+					al[makerPos] = bs;
+					makerPos++;
 				}
 				//Maker
 				foreach(byte b3 in makerBytes)
@@ -323,11 +322,11 @@ namespace CyriNo.Imadoko
 				al.Add((byte)0x00);
 
 				//Modelの相対位置
-				byte[] bSs = BitConverter.GetBytes(al.Count - 8);
-				foreach(byte bss in bSs)
+				offsetBytes = BitConverter.GetBytes(al.Count - 8);
+				foreach(byte bs in offsetBytes)
 				{
-					al[sp] = bss;
-					sp++;
+					al[modelPos] = bs;
+					modelPos++;
 				}
 				//Model
 				foreach(byte b2 in modelBytes)
@@ -338,11 +337,11 @@ namespace CyriNo.Imadoko
 
 				//dateTime
 				//dateTimeの相対位置
-				byte[] Bb = BitConverter.GetBytes(al.Count - 8);
-				foreach(byte bss in Bb)
+				offsetBytes = BitConverter.GetBytes(al.Count - 8);
+				foreach(byte bs in offsetBytes)
 				{
-					al[dt] = bss;
-					dt++;
+					al[datePos] = bs;
+					datePos++;
 				}
 				//dateTime
 				foreach(byte b5 in dateBytes)
@@ -353,11 +352,11 @@ namespace CyriNo.Imadoko
 
 				//software
 				//softwareの相対位置
-				byte[] bB = BitConverter.GetBytes(al.Count - 8);
-				foreach(byte bss in bB)
+				offsetBytes = BitConverter.GetBytes(al.Count - 8);
+				foreach(byte bs in offsetBytes)
 				{
-					al[tc] = bss;
-					tc++;
+					al[softwarePos] = bs;
+					softwarePos++;
 				}
 				//software ソフトがバージョンアップすると長さは変更される
 				foreach(byte b4 in softwareBytes)
@@ -367,11 +366,11 @@ namespace CyriNo.Imadoko
 				al.Add((byte)0x00);
 
 				//GPS IFDの相対位置
-				byte[] bGps = BitConverter.GetBytes(al.Count - 8);
-				foreach(byte bss in bGps)
+				offsetBytes = BitConverter.GetBytes(al.Count - 8);
+				foreach(byte bs in offsetBytes)
 				{
-					al[gps] = bss;
-					gps++;
+					al[gpsPos] = bs;
+					gpsPos++;
 				}
 
 				//GPS IFD
@@ -476,8 +475,8 @@ namespace CyriNo.Imadoko
 				al.Add((byte)0x00);
 
 				//緯度の相対位置
-				bSizes = BitConverter.GetBytes(al.Count - 8);
-				foreach(byte bs in bSizes)
+				offsetBytes = BitConverter.GetBytes(al.Count - 8);
+				foreach(byte bs in offsetBytes)
 				{
 					al[latPos] = bs;
 					latPos++;
@@ -519,8 +518,8 @@ namespace CyriNo.Imadoko
 				al.Add((byte)0x00);
 
 				//経度の相対位置
-				bSizes = BitConverter.GetBytes(al.Count - 8);
-				foreach(byte bs in bSizes)
+				offsetBytes = BitConverter.GetBytes(al.Count - 8);
+				foreach(byte bs in offsetBytes)
 				{
 					al[lonPos] = bs;
 					lonPos++;
@@ -562,8 +561,8 @@ namespace CyriNo.Imadoko
 				al.Add((byte)0x00);
 
 				//測地系の相対位置
-				bSizes = BitConverter.GetBytes(al.Count - 8);
-				foreach(byte bs in bSizes)
+				offsetBytes = BitConverter.GetBytes(al.Count - 8);
+				foreach(byte bs in offsetBytes)
 				{
 					al[datumPos] = bs;
 					datumPos++;
@@ -576,11 +575,11 @@ namespace CyriNo.Imadoko
 				al.Add((byte)0x00);
 
 				//Exif IFDの相対位置
-				byte[] bB2 = BitConverter.GetBytes(al.Count - 8);
-				foreach(byte bss in bB2)
+				offsetBytes = BitConverter.GetBytes(al.Count - 8);
+				foreach(byte bs in offsetBytes)
 				{
-					al[ep] = bss;
-					ep++;
+					al[exifPos] = bs;
+					exifPos++;
 				}
 
 				//Exif IFD
@@ -606,7 +605,7 @@ namespace CyriNo.Imadoko
 				al.Add((byte)0x00);
 				al.Add((byte)0x00);
 				//位置
-				int mp = al.Count;
+				int dateOriginalPos = al.Count;
 				al.Add((byte)0x00);
 				al.Add((byte)0x00);
 				al.Add((byte)0x00);
@@ -623,15 +622,15 @@ namespace CyriNo.Imadoko
 				al.Add((byte)0x00);
 				al.Add((byte)0x00);
 				//位置
-				int cp = al.Count;
+				int dateDigitizedPos = al.Count;
 				al.Add((byte)0x00);
 				al.Add((byte)0x00);
 				al.Add((byte)0x00);
 				al.Add((byte)0x00);
 
 				//最後の項目
-				int po = 0;
-				byte[] colData = null;
+				int commentPos = 0;
+				byte[] commentBytes = null;
 
 				//User Commentを書き込む
 				if(this.m_imageDesc.Length != 0)
@@ -644,16 +643,15 @@ namespace CyriNo.Imadoko
 					al.Add((byte)0x00);
 
 					//書き込む内容
-					colData = System.Text.Encoding.Default.GetBytes(this.m_imageDesc);
+					commentBytes = System.Text.Encoding.Default.GetBytes(this.m_imageDesc);
 					//UserCommentの長さ(文字数 + 0x00 + 8)
-					byte[] mcl = BitConverter.GetBytes(colData.Length + 1 + 8);
-					foreach(byte b7 in mcl)
+					foreach(byte b7 in BitConverter.GetBytes(commentBytes.Length + 1 + 8))
 					{
 						al.Add(b7);
 					}
 
 					//相対位置
-					po = al.Count;
+					commentPos = al.Count;
 					al.Add((byte)0x00);
 					al.Add((byte)0x00);
 					al.Add((byte)0x00);
@@ -667,11 +665,11 @@ namespace CyriNo.Imadoko
 				al.Add((byte)0x00);
 
 				//DateTimeOriginalの相対位置
-				bSizes = BitConverter.GetBytes(al.Count - 8);
-				foreach(byte bs in bSizes)
+				offsetBytes = BitConverter.GetBytes(al.Count - 8);
+				foreach(byte bs in offsetBytes)
 				{
-					al[mp] = bs;
-					mp++;
+					al[dateOriginalPos] = bs;
+					dateOriginalPos++;
 				}
 
 				//DateTimeOriginal
@@ -681,11 +679,11 @@ namespace CyriNo.Imadoko
 				}
 				al.Add((byte)0x00);
 				//DateTimeDigitizedの相対位置
-				bSizes = BitConverter.GetBytes(al.Count - 8);
-				foreach(byte bs in bSizes)
+				offsetBytes = BitConverter.GetBytes(al.Count - 8);
+				foreach(byte bs in offsetBytes)
 				{
-					al[cp] = bs;
-					cp++;
+					al[dateDigitizedPos] = bs;
+					dateDigitizedPos++;
 				}
 
 				//DateTimeDigitized
@@ -698,11 +696,11 @@ namespace CyriNo.Imadoko
 				if(this.m_imageDesc.Length != 0)
 				{
 					//User Commentの相対位置
-					bSizes = BitConverter.GetBytes(al.Count - 8);
-					foreach(byte bs in bSizes)
+					offsetBytes = BitConverter.GetBytes(al.Count - 8);
+					foreach(byte bs in offsetBytes)
 					{
-						al[po] = bs;
-						po++;
+						al[commentPos] = bs;
+						commentPos++;
 					}
 					//文字コード(未定義)
 					al.Add((byte)0x00);
@@ -715,7 +713,7 @@ namespace CyriNo.Imadoko
 					al.Add((byte)0x00);
 
 					//CommentItem
-					foreach(byte bt in colData)
+					foreach(byte bt in commentBytes)
 					{
 						al.Add(bt);
 					}
