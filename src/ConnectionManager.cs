@@ -44,7 +44,7 @@ namespace CyriNo.Imadoko
 		const uint CONNMGR_STATUS_CONNECTED = 16;
 
 		static int m_cacheLength=0;
-		static Dictionary<string, IntPtr> ht;
+		static Dictionary<string, IntPtr> m_connections;
 
 		[StructLayout(LayoutKind.Sequential, CharSet=CharSet.Auto)]
 			internal struct RASCONN
@@ -147,7 +147,7 @@ namespace CyriNo.Imadoko
 
 		static ConnectionManager()
 		{
-			ht = new Dictionary<string, IntPtr>();
+			m_connections = new Dictionary<string, IntPtr>();
 			ManualResetEvent reset = new ManualResetEvent(false);
 			reset.Handle = ConnMgrApiReadyEvent();
 			reset.WaitOne();
@@ -203,7 +203,7 @@ namespace CyriNo.Imadoko
 			uint status = 0;
 			ci = new ConnectionInfo();
 			// ネットワーク接続時既に処理している場合を考慮
-			if (ht.ContainsKey(urlStr)) return true;
+			if (m_connections.ContainsKey(urlStr)) return true;
 			if (ConnMgrMapURL(urlStr, ref ci.guidDestNet, IntPtr.Zero) != S_OK) return false;
 			ci.cbSize  = (uint)Marshal.SizeOf(ci);
 			ci.dwParams = CONNMGR_PARAM_GUIDDESTNET;
@@ -225,7 +225,7 @@ namespace CyriNo.Imadoko
 				INFINITE, ref status);
 			if (ret == S_OK)
 			{
-				ht[urlStr] = hConnection;
+				m_connections[urlStr] = hConnection;
 				if(status == CONNMGR_STATUS_CONNECTED)
                     return true;
 				else
@@ -244,11 +244,11 @@ namespace CyriNo.Imadoko
 		private static bool Release(string urlStr, bool removeNode)
 		{
 			bool result = true;
-			if (!ht.ContainsKey(urlStr)) return true;
-			if (ConnMgrReleaseConnection(ht[urlStr], m_cacheLength) != 0) result = false;
-			CloseHandle(ht[urlStr]);
+			if (!m_connections.ContainsKey(urlStr)) return true;
+			if (ConnMgrReleaseConnection(m_connections[urlStr], m_cacheLength) != 0) result = false;
+			CloseHandle(m_connections[urlStr]);
 			if (removeNode)
-				ht.Remove(urlStr);
+				m_connections.Remove(urlStr);
 			return result;
 		}
 		/// <summary>
@@ -260,11 +260,11 @@ namespace CyriNo.Imadoko
 		/// </summary>
 		public static void ReleaseAll(bool removeNode)
 		{
-			string[] urls = new string[ht.Keys.Count];
-			ht.Keys.CopyTo(urls, 0);
+			string[] urls = new string[m_connections.Keys.Count];
+			m_connections.Keys.CopyTo(urls, 0);
 			foreach (string url in urls)
 				Release(url, removeNode);
-			ht.Clear();
+			m_connections.Clear();
 		}
 		
 		

@@ -152,11 +152,11 @@ namespace CyriNo.Imadoko
 					{
 						// 場所情報を受信したのでイベントを呼び出す
 						// 取得している情報順に読む
-						string line1 = reader.ReadLine();
-						string line2 = reader.ReadLine();
-						string line3 = reader.ReadLine();
+						string postalCode = reader.ReadLine();
+						string latitude = reader.ReadLine();
+						string longitude = reader.ReadLine();
 
-						InvokeEvent( LocationReceived, new LocationReceiveEventArgs( line2, line3, line1 ) );
+						InvokeEvent( LocationReceived, new LocationReceiveEventArgs( latitude, longitude, postalCode ) );
 					}
 
 					// assuming "\r\n"
